@@ -141,10 +141,12 @@ public class JobTests : IDisposable
     [Fact]
     public void UnreadableSavedTextKeepsTheDefaultAndWarns()
     {
+        TextWriter console = Console.Out;
         StringWriter output = new();
         Console.SetOut(output);
         Load("TrophyBoar = abc\n");
         Wake();
+        Console.SetOut(console);
         Assert.Equal(10, Setting.Value);
         Assert.Contains("[Warning] Could not read the saved value of TrophyBoar", output.ToString());
     }
