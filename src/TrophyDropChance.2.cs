@@ -68,7 +68,7 @@ internal class TrophyDropChance : BaseUnityPlugin
                             Mathf.RoundToInt(drop.m_chance * 100),
                             new ConfigDescription("Chance, in percentage, to drop the given trophy.",
                                 new AcceptableValueRange<int>(0, 100),
-                                Configs.LockConfigs
+                                Configs.ConfigAttributes()
                             )),
                         CharacterDrop = drop,
                         Prefab = prefab
