@@ -116,7 +116,7 @@ internal class TrophyDropChance : BaseUnityPlugin
                 // whichever creature produced it.
                 if (trophy.ConfigEntry.Value == 0)
                 {
-                    __result.RemoveAll((KeyValuePair<GameObject, int> drop) => drop.Key == trophy.CharacterDrop.m_prefab);
+                    __result.RemoveAll(drop => drop.Key == trophy.CharacterDrop.m_prefab);
                 }
             }
         }
@@ -130,7 +130,7 @@ internal class TrophyDropChance : BaseUnityPlugin
         string savedConfigValue = GetSavedConfigValue(configDefinition);
         
         // Values are limited to 0 through 100 and marked as admin-only.
-        ConfigEntry<int> configEntry = Configs.Config.Bind(configDefinition, defaultValue, new ConfigDescription($"Chance, in percentage, to drop the given trophy.", new AcceptableValueRange<int>(0, 100), Configs.IsAdminOnly));
+        ConfigEntry<int> configEntry = Configs.Config.Bind(configDefinition, defaultValue, new ConfigDescription("Chance, in percentage, to drop the given trophy.", new AcceptableValueRange<int>(0, 100), Configs.IsAdminOnly));
 
         if (savedConfigValue != null)
         {
