@@ -69,8 +69,8 @@ internal class TrophyDropChance : BaseUnityPlugin
     {
         foreach (GameObject prefab in scene.m_prefabs)
         {
-            if (prefab.TryGetComponent(out CharacterDrop component)) {
-                foreach (CharacterDrop.Drop drop in component.m_drops)
+            if (prefab.TryGetComponent(out CharacterDrop characterDrop)) {
+                foreach (CharacterDrop.Drop drop in characterDrop.m_drops)
                 {
                     // Only drops whose item type is Trophy get a setting. For example, a chance of
                     // 0.1 rounds to a default of 10.
@@ -152,9 +152,9 @@ internal class TrophyDropChance : BaseUnityPlugin
     {
         // Returns null when the store is missing, is not this dictionary type, or has no entry for
         // the definition.
-        if (orphanedEntriesProperty?.GetValue(Configs.Config, null) is Dictionary<ConfigDefinition, string> configs && configs.TryGetValue(definition, out string val))
+        if (orphanedEntriesProperty?.GetValue(Configs.Config, null) is Dictionary<ConfigDefinition, string> orphanedEntries && orphanedEntries.TryGetValue(definition, out string savedValue))
         {
-            return val;
+            return savedValue;
         }
 
         return null;
