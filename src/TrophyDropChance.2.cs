@@ -86,9 +86,9 @@ internal class TrophyDropChance : BaseUnityPlugin
     {
         if (ZNetScene.instance != null)
         {
-            foreach (var value in Configs.Trophies)
+            foreach (var trophy in Configs.Trophies)
             {
-                value.CharacterDrop.m_chance = value.ConfigEntry.Value / 100f;
+                trophy.CharacterDrop.m_chance = trophy.ConfigEntry.Value / 100f;
             }
         }
     }
