@@ -31,10 +31,10 @@ public static class Configs
 
     public static ConfigurationManagerAttributes ConfigAttributes()
     {
-        return LockConfigs.Value ? IsAdminOnly : null;
+        return LockConfigs.Value ? AdminOnlyAttributes : null;
     }
 
-    public static ConfigurationManagerAttributes IsAdminOnly = new()
+    public static ConfigurationManagerAttributes AdminOnlyAttributes = new()
     {
         IsAdminOnly = true
     };

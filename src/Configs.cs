@@ -16,7 +16,7 @@ public static class Configs
 
 	public static List<Trophy> Trophies;
 
-	public static ConfigurationManagerAttributes IsAdminOnly = new()
+	public static ConfigurationManagerAttributes AdminOnlyAttributes = new()
 	{
 		IsAdminOnly = true
 	};

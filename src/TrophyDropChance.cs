@@ -130,7 +130,7 @@ internal class TrophyDropChance : BaseUnityPlugin
         string savedConfigValue = GetSavedConfigValue(configDefinition);
         
         // Values are limited to 0 through 100 and marked as admin-only.
-        ConfigEntry<int> configEntry = Configs.Config.Bind(configDefinition, defaultValue, new ConfigDescription("Chance, in percentage, to drop the given trophy.", new AcceptableValueRange<int>(0, 100), Configs.IsAdminOnly));
+        ConfigEntry<int> configEntry = Configs.Config.Bind(configDefinition, defaultValue, new ConfigDescription("Chance, in percentage, to drop the given trophy.", new AcceptableValueRange<int>(0, 100), Configs.AdminOnlyAttributes));
 
         if (savedConfigValue != null)
         {
